@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using ProjNet.Converters.WellKnownText;
+using ProjNet.IO.CoordinateSystems;
 using ProjNet.CoordinateSystems;
 using Zenbetec.CoordTrafo.Exception;
 using Zenbetec.CoordTrafo.Map;

@@ -225,7 +225,7 @@ namespace Zenbetec.CoordTrafo
                     ICoordinateTransformation trans = ctFac.CreateFromCoordinateSystems(trafoParameter.FromSystem, trafoParameter.ToSystem);
                     // The result list replaces the prepared list; its entries are then rescaled in
                     // place.
-                    outputList = trans.MathTransform.TransformList(outputList);
+                    outputList = new List<double[]>(trans.MathTransform.TransformList(outputList));
 
                     // convert output coords from ProjNet default input coords into ineternal coordinate system
                     for (int i = 0; i < outputList.Count; i++)
@@ -349,8 +349,8 @@ namespace Zenbetec.CoordTrafo
         private ZenbetecMap m_fromMap;
         private ZenbetecMap m_toMap;
 
-        private ICoordinateSystem m_fromSystem;
-        private ICoordinateSystem m_toSystem;
+        private CoordinateSystem m_fromSystem;
+        private CoordinateSystem m_toSystem;
 
         internal ZenbetecMap FromMap
             {
@@ -362,12 +362,12 @@ namespace Zenbetec.CoordTrafo
             get { return m_toMap; }
             }
 
-        internal ICoordinateSystem FromSystem
+        internal CoordinateSystem FromSystem
             {
             get { return m_fromSystem; }
             }
 
-        internal ICoordinateSystem ToSystem
+        internal CoordinateSystem ToSystem
             {
             get { return m_toSystem; }
             }

@@ -10,9 +10,9 @@ namespace Zenbetec.CoordTrafo.SRID
     /// </summary>
     class EPSGRepository
         {
-        private static Dictionary<int, ICoordinateSystem> s_coordSystemDict = new Dictionary<int, ICoordinateSystem>();
+        private static Dictionary<int, CoordinateSystem> s_coordSystemDict = new Dictionary<int, CoordinateSystem>();
 
-        internal static bool AddCoordSystem(int epsg, ICoordinateSystem system)
+        internal static bool AddCoordSystem(int epsg, CoordinateSystem system)
             {
             // Dictionary.Add throws on a repeated code, so each code may appear only once across
             // all sources.
@@ -20,7 +20,7 @@ namespace Zenbetec.CoordTrafo.SRID
             return true;
             }
 
-        internal static bool TryGetCoordSystemByEpsg(int epsg, out ICoordinateSystem system)
+        internal static bool TryGetCoordSystemByEpsg(int epsg, out CoordinateSystem system)
             {
             return (s_coordSystemDict.TryGetValue(epsg, out system));
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ProjNet.Converters.WellKnownText;
+using ProjNet.IO.CoordinateSystems;
 using ProjNet.CoordinateSystems;
 using Zenbetec.CoordTrafo.Exception;
 using Zenbetec.CoordTrafo.resource;
@@ -65,7 +65,7 @@ namespace Zenbetec.CoordTrafo.SRID
             foreach (WKTstring wktString in GetSRIDs())
                 {
                 // add to epsg hash
-                ICoordinateSystem system = CoordinateSystemWktReader.Parse(wktString.WKT) as ICoordinateSystem;
+                CoordinateSystem system = CoordinateSystemWktReader.Parse(wktString.WKT) as CoordinateSystem;
                 EPSGRepository.AddCoordSystem(wktString.EpsgCode, system);
                 count++;
                 }
