@@ -22,6 +22,14 @@ namespace Zenbetec.CoordTrafo.Exception
 
 		private ExceptionCodeType m_code;
 
+		/// <summary>
+		/// The code that classifies the failure.
+		/// </summary>
+		public ExceptionCodeType Code
+			{
+			get { return m_code; }
+			}
+
 		public CoordTrafoException(ExceptionCodeType code, string reason) : base (reason)
 			{
 			m_code = code;

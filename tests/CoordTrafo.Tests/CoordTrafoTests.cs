@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using Xunit;
+using Zenbetec.CoordTrafo.Exception;
 
 namespace Zenbetec.CoordTrafo.Tests
     {
@@ -69,6 +70,7 @@ namespace Zenbetec.CoordTrafo.Tests
             Assert.False(CoordTrafo.Instance.Transform("NOWHERE", s_diva4, "DIVA4", out double[] point));
             Assert.False(CoordTrafo.Instance.LastOperationSuccess(out string message));
             Assert.Equal("zenbetec map NOWHERE unknown", message);
+            Assert.Equal(CoordTrafoException.ExceptionCodeType.ZENBETEC_MAP_NOT_FOUND, CoordTrafo.Instance.GetLastError().Code);
 
             Assert.False(CoordTrafo.Instance.TransformList(new List<double[]> { s_wgs84 }, "ELSEWHERE", out List<double[]> list));
             Assert.False(CoordTrafo.Instance.LastOperationSuccess(out message));
