@@ -10,21 +10,25 @@ using Zenbetec.CoordTrafo.Exception;
 namespace Zenbetec.CoordTrafo
     {
     /// <summary>
-    /// Single shared entry point; the lazy Instance getter has no lock, so two threads racing on
-    /// first use may each build an instance.
+    /// Single shared entry point; the lazy Instance getter is locked, so threads racing on first
+    /// use get the same instance.
     /// </summary>
     public class CoordTrafo
         {
         private static CoordTrafo _instance;
+        private static Object s_instanceLock = new Object();
         public static CoordTrafo Instance
             {
             get
                 {
-                if (_instance == null)
+                lock (s_instanceLock)
                     {
-                    _instance = new CoordTrafo();
+                    if (_instance == null)
+                        {
+                        _instance = new CoordTrafo();
+                        }
+                    return _instance;
                     }
-                return _instance;
                 }
             }
 

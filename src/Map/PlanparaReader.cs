@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Zenbetec.CoordTrafo.Exception;
@@ -91,27 +92,26 @@ namespace Zenbetec.CoordTrafo.Map
 
                                 case "GKOffsetX":
                                     {
-                                    // double.Parse uses the current culture, so the decimal
-                                    // separator depends on the machine.
-                                    parameters.OffsetX = double.Parse(value);
+                                    // The resource is fixed, so its numbers are read culture-free.
+                                    parameters.OffsetX = double.Parse(value, CultureInfo.InvariantCulture);
                                     break;
                                     }
 
                                 case "GKOffsetY":
                                     {
-                                    parameters.OffsetY = double.Parse(value);
+                                    parameters.OffsetY = double.Parse(value, CultureInfo.InvariantCulture);
                                     break;
                                     }
 
                                 case "GKMasstabX":
                                     {
-                                    parameters.ScaleX = double.Parse(value);
+                                    parameters.ScaleX = double.Parse(value, CultureInfo.InvariantCulture);
                                     break;
                                     }
 
                                 case "GKMasstabY":
                                     {
-                                    parameters.ScaleY = double.Parse(value);
+                                    parameters.ScaleY = double.Parse(value, CultureInfo.InvariantCulture);
                                     break;
                                     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Xunit;
 using Zenbetec.CoordTrafo.Exception;
@@ -18,6 +19,14 @@ namespace Zenbetec.CoordTrafo.Tests
         // WGS84 lon 10, lat 50, and the same point in DIVA4 (GK zone 4 less the map's offsets)
         private static readonly double[] s_wgs84 = { 10, 50 };
         private static readonly double[] s_diva4 = { 356719.43, 542321.56 };
+
+        /// <summary>
+        /// The resources are read on first use, here under a culture whose minus sign is not '-'.
+        /// </summary>
+        static CoordTrafoTests()
+            {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fa-IR");
+            }
 
         private static void AssertPoint(double[] expected, double[] actual, double tolerance)
             {
