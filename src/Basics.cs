@@ -55,8 +55,6 @@ namespace Zenbetec.CoordTrafo
                     // read planpara resource
                     try
                         {
-                        long time1 = DateTime.Now.Ticks;
-
                         PlanparaReader planparaReader = new PlanparaReader();
                         planparaReader.ReadPlanpara(loggingProtocol);
 		                }
@@ -68,8 +66,6 @@ namespace Zenbetec.CoordTrafo
                     // read srid resource
                     try
                         {
-                        long time1 = DateTime.Now.Ticks;
-
                         SRIDReader sridReader = new SRIDReader();
                         sridReader.ReadSRID(loggingProtocol);
                         }

@@ -49,8 +49,6 @@ namespace Zenbetec.CoordTrafo
             {
             // Initialization failures are caught here and kept as the last error instead of
             // escaping the constructor.
-            long time1 = DateTime.Now.Ticks;
-
             try
                 {
                 Basics.Initialize(loggingProtocol);
