@@ -27,9 +27,7 @@ namespace Zenbetec.CoordTrafo.Map
         /// <param name="protocol"></param>
         internal void ReadPlanpara(params StringBuilder[] protocol)
             {
-            List<string> lines = new List<string>();
-
-		    lines = new List<string>(Resource.planpara2_diva4.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            List<string> lines = new List<string>(Resource.planpara2_diva4.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
 
             if (lines.Count < 1)
                 {
